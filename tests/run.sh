@@ -7,7 +7,7 @@ url=http://127.0.0.1:5187
 cd "$(mktemp -d)"; mkdir first second; cd first
 dotnet "$dll" --urls $url > out &
 pid=$!
-trap 'kill $pid 2>/dev/null' EXIT
+trap 'kill $pid 2>/dev/null || :' EXIT
 for i in $(seq 60); do grep -q "Scheduler .* started" out && break; sleep 1; done
 grep -q "Starting web host" out
 grep -q "Scheduler .* started" out
